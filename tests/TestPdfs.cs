@@ -1,0 +1,75 @@
+using System.IO;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+
+namespace Evrinex.MultiPlatformSDK.Embed.Tests
+{
+    /// <summary>
+    /// Builds the PDFs the tests run on, and reads fields back from written bytes.
+    /// </summary>
+    internal static class TestPdfs
+    {
+        /// <summary>Letter-sized (612 x 792) blank pages, each with the given /Rotate.</summary>
+        public static byte[] Blank(int pages = 1, int rotation = 0)
+        {
+            Rectangle size = new Rectangle(612, 792);
+            for (int turn = 0; turn < rotation; turn += 90)
+                size = size.Rotate();
+            using (MemoryStream stream = new MemoryStream())
+            {
+                Document document = new Document(size);
+                PdfWriter writer = PdfWriter.GetInstance(document, stream);
+                document.Open();
+                for (int i = 0; i < pages; i++)
+                {
+                    document.NewPage();
+                    writer.PageEmpty = false;
+                }
+                document.Close();
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>A blank page encrypted with an owner password and only these permissions.</summary>
+        public static byte[] Encrypted(int permissions)
+        {
+            return Stamp(Blank(), stamper =>
+                stamper.SetEncryption(null, System.Text.Encoding.ASCII.GetBytes("owner"), permissions,
+                    PdfWriter.STRENGTH128BITS));
+        }
+
+        /// <summary>A blank page with a signature field whose value is a signature dictionary.</summary>
+        public static byte[] Signed()
+        {
+            return Stamp(Blank(), stamper =>
+            {
+                PdfFormField field = PdfFormField.CreateSignature(stamper.Writer);
+                field.FieldName = "Signature1";
+                field.SetWidget(new Rectangle(10, 10, 100, 40), PdfAnnotation.HighlightInvert);
+                PdfDictionary signature = new PdfDictionary(PdfName.Sig);
+                signature.Put(PdfName.Contents, new PdfString(new byte[] { 1, 2, 3 }).SetHexWriting(true));
+                signature.Put(PdfName.Byterange, new PdfArray(new int[] { 0, 10, 20, 30 }));
+                field.Put(PdfName.V, signature);
+                stamper.AddAnnotation(field, 1);
+            });
+        }
+
+        /// <summary>Runs an edit through a stamper over the bytes and returns the new bytes.</summary>
+        public static byte[] Stamp(byte[] pdf, System.Action<PdfStamper> edit)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                PdfStamper stamper = new PdfStamper(new PdfReader(pdf), stream);
+                edit(stamper);
+                stamper.Close();
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>The merged dictionary of the named field's widget at the given index.</summary>
+        public static PdfDictionary Merged(byte[] pdf, string name, int widget = 0)
+        {
+            return new PdfReader(pdf).AcroFields.GetFieldItem(name).GetMerged(widget);
+        }
+    }
+}
