@@ -32,7 +32,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         private string _errorMessage;
         private byte[] _pdfdocument;
 
-        private string _defaultValue;
+        private string _defaultValue = string.Empty;
         private TextAlignOptions _textAlignOpttions;
         private uint _combCharacters;
         private uint _characterLimit;
@@ -250,10 +250,9 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                 }
 
                 rotationAngle += reader.GetPageRotation(Metadata.PageNumber);
-                // The field's orientation and the page rotation are added together. A sum above
-                // 360 wraps to 0, so 270 + 180 = 450 becomes 0. A sum of exactly 360 is kept as it
-                // is.
-                if (rotationAngle > 360) rotationAngle = 0;
+                // The field's orientation and the page rotation are added together and wrapped by
+                // 360, so 270 + 180 = 450 becomes 90.
+                rotationAngle %= 360;
 
                 using (MemoryStream stream = new MemoryStream())
                 {
@@ -397,11 +396,10 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                             }
                             else
                             {
-                                // These are the standard PDF field flag bits: 1 is ReadOnly, 2 is
-                                // Required and 4096 is Multiline. So a field that is both
-                                // read-only and required also gets 4096 in this branch.
+                                // These are the standard PDF field flag bits: 1 is ReadOnly and 2
+                                // is Required.
                                 if (Metadata.ReadOnly && Metadata.Required)
-                                    option = option + 1 + 2 + 4096;
+                                    option = option + 1 + 2;
                                 else if (Metadata.ReadOnly)
                                     option++;
                                 else if (Metadata.Required) option += 2;
@@ -1140,8 +1138,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         }
 
         /// <summary>
-        /// Copies a widget's own border, font, text colour, background colour and border colour
-        /// onto the TextField that rebuilds its appearance.
+        /// Copies a widget's own border, font, text colour, rotation, background colour and border
+        /// colour onto the TextField that rebuilds its appearance.
         /// </summary>
         private void SetChildAppearance(ref iTextSharp.text.pdf.TextField txtField, PdfDictionary txtDic, PdfDictionary mergedDic)
         {
@@ -1252,6 +1250,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                 PdfNumber xPosRotationNumeric = mkDic.GetAsNumber(PdfName.R);
 
                 int xPosRotation = xPosRotationNumeric.IntValue;
+                txtField.Rotation = xPosRotation;
                 if (mkDic != null)
                 {
                     PdfArray backgroundColor = mkDic.GetAsArray(PdfName.BG);

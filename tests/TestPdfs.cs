@@ -30,10 +30,10 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
             }
         }
 
-        /// <summary>A blank page encrypted with an owner password and only these permissions.</summary>
-        public static byte[] Encrypted(int permissions)
+        /// <summary>The PDF (a blank page by default) encrypted with an owner password and only these permissions.</summary>
+        public static byte[] Encrypted(int permissions, byte[] pdf = null)
         {
-            return Stamp(Blank(), stamper =>
+            return Stamp(pdf ?? Blank(), stamper =>
                 stamper.SetEncryption(null, System.Text.Encoding.ASCII.GetBytes("owner"), permissions,
                     PdfWriter.STRENGTH128BITS));
         }
