@@ -81,6 +81,14 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 			set { _editable = value; }
 		}
 		/// <summary>
+		/// Gets or sets a value that indicates whether the field's items are sorted or not
+		/// </summary>
+		public bool SortItems
+		{
+			get { return _sortItems; }
+			set { _sortItems = value; }
+		}
+		/// <summary>
 		/// Gets the last error message. 
 		/// </summary>
 		public string ErrorMessage
@@ -723,11 +731,10 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				{
 					for (int i = 0; i < listOfDisplayItem.Count(); i++)
 					{
-						// Items read from the document are added to the instance's own dictionary,
-						// so a second call on the same instance repeats keys. Dictionary.Add then
-						// throws and the method returns null. This also assumes the export list is
-						// at least as long as the display list.
-						_items.Add(listOfDisplayItem[i], listOfExportItem[i]);
+						// Items read from the document are stored in the instance's own dictionary,
+						// replacing an item of the same text, so a later Add can use them. This
+						// assumes the export list is at least as long as the display list.
+						_items[listOfDisplayItem[i]] = listOfExportItem[i];
 					}
 					return _items;
 				}
