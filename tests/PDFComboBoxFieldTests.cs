@@ -34,12 +34,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
             return document;
         }
 
-        private static string AppearanceText(PdfDictionary widget)
-        {
-            PdfObject normal = PdfReader.GetPdfObject(widget.GetAsDict(PdfName.Ap).Get(PdfName.N));
-            return Encoding.ASCII.GetString(PdfReader.GetStreamBytes((PrStream)normal));
-        }
-
         private static string Options(PdfDictionary merged)
         {
             return string.Join(" ", merged.GetAsArray(PdfName.Opt).ArrayList.Select(option =>
@@ -74,7 +68,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
                 merged.GetAsNumber(PdfName.Ff).IntValue);
             Assert.Equal("/I", merged.GetAsDict(PdfName.Bs).Get(PdfName.S).ToString());
             Assert.StartsWith("/TiRo 12 Tf", merged.GetAsString(PdfName.Da).ToString());
-            Assert.Contains("(Red)Tj", AppearanceText(merged));
+            Assert.Contains("(Red)Tj", TestPdfs.AppearanceText(merged));
         }
 
         [Fact]
@@ -92,8 +86,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
             Assert.Equal(2, item.Size);
             Assert.Equal("[g Green] [b Blue]", Options(item.GetMerged(0)));
             Assert.Equal(1 + PdfFormField.FF_COMBO, item.GetMerged(0).GetAsNumber(PdfName.Ff).IntValue);
-            Assert.Contains("(Blue)Tj", AppearanceText(item.GetWidget(0)));
-            Assert.Contains("(Blue)Tj", AppearanceText(item.GetWidget(1)));
+            Assert.Contains("(Blue)Tj", TestPdfs.AppearanceText(item.GetWidget(0)));
+            Assert.Contains("(Blue)Tj", TestPdfs.AppearanceText(item.GetWidget(1)));
         }
 
         [Fact]

@@ -21,16 +21,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
             return field;
         }
 
-        private static PdfDictionary NormalAppearance(PdfDictionary widget)
-        {
-            return (PdfDictionary)PdfReader.GetPdfObject(widget.GetAsDict(PdfName.Ap).Get(PdfName.N));
-        }
-
-        private static string AppearanceText(PdfDictionary widget)
-        {
-            return Encoding.ASCII.GetString(PdfReader.GetStreamBytes((PrStream)NormalAppearance(widget)));
-        }
-
         [Fact]
         public void AddWritesANewTextBoxWithItsSettings()
         {
@@ -84,8 +74,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
 
             AcroFields.Item item = new PdfReader(document.GetBytes()).AcroFields.GetFieldItem("Name");
             Assert.Equal(2, item.Size);
-            Assert.Contains("(Shared)Tj", AppearanceText(item.GetWidget(0)));
-            Assert.Contains("(Shared)Tj", AppearanceText(item.GetWidget(1)));
+            Assert.Contains("(Shared)Tj", TestPdfs.AppearanceText(item.GetWidget(0)));
+            Assert.Contains("(Shared)Tj", TestPdfs.AppearanceText(item.GetWidget(1)));
         }
 
         [Fact]
@@ -327,7 +317,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
             }
 
             PdfDictionary widget = new PdfReader(document.GetBytes()).AcroFields.GetFieldItem("Name").GetWidget(0);
-            PdfArray matrix = NormalAppearance(widget).GetAsArray(PdfName.Matrix);
+            PdfArray matrix = TestPdfs.NormalAppearance(widget).GetAsArray(PdfName.Matrix);
             Assert.Equal(new[] { 0, 1, -1, 0 }, new[] { 0, 1, 2, 3 }.Select(i => matrix.GetAsNumber(i).IntValue));
         }
     }

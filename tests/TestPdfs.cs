@@ -71,5 +71,17 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
         {
             return new PdfReader(pdf).AcroFields.GetFieldItem(name).GetMerged(widget);
         }
+
+        /// <summary>The widget's normal appearance stream.</summary>
+        public static PdfDictionary NormalAppearance(PdfDictionary widget)
+        {
+            return (PdfDictionary)PdfReader.GetPdfObject(widget.GetAsDict(PdfName.Ap).Get(PdfName.N));
+        }
+
+        /// <summary>The content of the widget's normal appearance stream.</summary>
+        public static string AppearanceText(PdfDictionary widget)
+        {
+            return System.Text.Encoding.ASCII.GetString(PdfReader.GetStreamBytes((PrStream)NormalAppearance(widget)));
+        }
     }
 }
