@@ -362,6 +362,10 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 														, float.Parse(rd[1].ToString())
 														, float.Parse(rd[2].ToString())
 														, float.Parse(rd[3].ToString()));
+									// /Rect is in the page's own space, and the drawing's box is
+									// the box before its turn.
+									if (angle % 180 != 0)
+										boundaryKid = boundaryKid.Rotate();
 
 									kidField = new TextField(stamper.Writer, boundaryKid, this.Metadata.FieldName);
 									kidField.Rotation = angle;
@@ -796,7 +800,10 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 		#region "Support funtions"
 		private void SetAppearance(ref PdfAnnotation annot, PdfStamper stamper, Rectangle rect, string[] comboItemValues)
 		{
-			TextField kidField = new TextField(stamper.Writer, rect, Metadata.FieldName);
+			// rect is as shown on the rotated page, and the drawing's box is the box before its
+			// turn, so it is turned when the field turns a quarter on the page.
+			TextField kidField = new TextField(stamper.Writer,
+				(int)Metadata.Orientation % 180 != 0 ? rect.Rotate() : rect, Metadata.FieldName);
 			kidField.Choices = comboItemValues;
 			if (!string.IsNullOrEmpty(_defaultSelection))
 			{

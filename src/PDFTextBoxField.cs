@@ -349,7 +349,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                         // The appearance is built with the final flags so that comb cells,
                         // password masking and multiline wrapping show up before a viewer
                         // regenerates the field.
-                        PdfAppearance piAppearance = SetFieldAppearance(stamper, rect, fieldPropValues, _defaultValue);
+                        PdfAppearance piAppearance = SetFieldAppearance(stamper, rect, fieldPropValues, _defaultValue, rotationAngle);
 
                         annot.SetAppearance(PdfName.N, piAppearance);
                         // The widget is added to the page, and then the parent field is added with
@@ -521,7 +521,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                             annot.Put(PdfName.Q, qNum);
                             annot.MKRotation = reader.GetPageRotation(Metadata.PageNumber);
 
-                            PdfAppearance piAppearance = SetFieldAppearance(stamper, rect, option, value.ToString());
+                            PdfAppearance piAppearance = SetFieldAppearance(stamper, rect, option, value.ToString(), reader.GetPageRotation(Metadata.PageNumber));
                             annot.SetAppearance(PdfName.N, piAppearance);
                         }
                         else
@@ -551,6 +551,9 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                     float.Parse(startingPointRect[1].ToString()),
                                     float.Parse(startingPointRect[2].ToString()),
                                     float.Parse(startingPointRect[3].ToString()));
+                                    // /Rect is in the page's own space, and the drawing's box is
+                                    // the box before its turn.
+                                    if (widgetValue % 180 != 0) txtRect = txtRect.Rotate();
 
                                     iTextSharp.text.pdf.TextField txtField = new iTextSharp.text.pdf.TextField(stamper.Writer,
                                         txtRect, Metadata.FieldName);
@@ -852,13 +855,16 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
         /// <summary>
         /// Builds the normal appearance stream from Style and the alignment, using a WinAnsi font
-        /// that is embedded. BorderWidth is truncated to an integer.
+        /// that is embedded, turned by the widget's /MK /R. BorderWidth is truncated to an integer.
         /// </summary>
         private PdfAppearance SetFieldAppearance(iTextSharp.text.pdf.PdfStamper stamper,
-        Rectangle rect, int fieldProperiesVal, string fieldVal)
+        Rectangle rect, int fieldProperiesVal, string fieldVal, int rotation)
         {
             string fName = GetFontFaceName(Style.FontFace);
             BaseFont bf = BaseFont.CreateFont(fName, "winansi", true);
+            // rect is as shown on the rotated page, and the drawing's box is the box before its
+            // turn, so it is turned when the drawing turns a quarter more than the page.
+            if ((rotation - stamper.Reader.GetPageRotation(Metadata.PageNumber)) % 180 != 0) rect = rect.Rotate();
             TextField text = new TextField(stamper.Writer, rect, Metadata.FieldName);
             // Line breaks are flattened to spaces only for single-line fields, so the drawn text
             // stays on one line.
@@ -887,7 +893,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                     break;
             }
 
-            text.Rotation = (int)Metadata.Orientation;
+            text.Rotation = rotation;
             if (Style.FillColor != System.Drawing.Color.Empty)
                 text.BackgroundColor = new BaseColor(Style.FillColor);
             if (Style.BorderColor != System.Drawing.Color.Empty)

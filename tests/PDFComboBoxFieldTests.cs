@@ -243,5 +243,25 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
             Assert.False(field.Delete());
             Assert.Equal("Failed to delete field, the document does not contain specified field", field.ErrorMessage);
         }
+
+        [Fact]
+        public void EveryWidgetIsDrawnInItsRectTurnedByItsRotation()
+        {
+            PDFDocument turnedPage = new PDFDocument(TestPdfs.Blank(rotation: 90));
+            for (int y = 100; y <= 400; y += 300)
+            {
+                PDFComboBoxField field = NewComboBox(turnedPage, y: y);
+                field.AddItem("Red", "r");
+                Assert.True(field.Add(), field.ErrorMessage);
+                TestPdfs.AssertDrawnInRect(turnedPage.GetBytes(), "Colour");
+            }
+
+            PDFDocument document = new PDFDocument(TestPdfs.Blank());
+            PDFComboBoxField turned = NewComboBox(document);
+            turned.Metadata.Orientation = OrientationOptions.Degrees90;
+            turned.AddItem("Red", "r");
+            Assert.True(turned.Add(), turned.ErrorMessage);
+            TestPdfs.AssertDrawnInRect(document.GetBytes(), "Colour");
+        }
     }
 }

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Text;
 using Evrinex.MultiPlatformSDK.Embed.FormFields;
 using Evrinex.MultiPlatformSDK.Embed.PDFDocuments;
@@ -306,19 +305,19 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
         }
 
         [Fact]
-        public void SecondWidgetRedrawsTheFirstWithItsRotation()
+        public void EveryWidgetIsDrawnInItsRectTurnedByItsRotation()
         {
-            PDFDocument document = new PDFDocument(TestPdfs.Blank());
-            for (int y = 100; y <= 400; y += 300)
-            {
-                PDFTextBoxField field = NewTextBox(document, y: y);
-                field.Metadata.Orientation = OrientationOptions.Degrees90;
-                Assert.True(field.Add(), field.ErrorMessage);
-            }
+            PDFDocument turnedPage = new PDFDocument(TestPdfs.Blank(rotation: 90));
+            Assert.True(NewTextBox(turnedPage).Add());
+            TestPdfs.AssertDrawnInRect(turnedPage.GetBytes(), "Name");
+            Assert.True(NewTextBox(turnedPage, y: 400).Add());
+            TestPdfs.AssertDrawnInRect(turnedPage.GetBytes(), "Name");
 
-            PdfDictionary widget = new PdfReader(document.GetBytes()).AcroFields.GetFieldItem("Name").GetWidget(0);
-            PdfArray matrix = TestPdfs.NormalAppearance(widget).GetAsArray(PdfName.Matrix);
-            Assert.Equal(new[] { 0, 1, -1, 0 }, new[] { 0, 1, 2, 3 }.Select(i => matrix.GetAsNumber(i).IntValue));
+            PDFDocument document = new PDFDocument(TestPdfs.Blank());
+            PDFTextBoxField turned = NewTextBox(document);
+            turned.Metadata.Orientation = OrientationOptions.Degrees90;
+            Assert.True(turned.Add(), turned.ErrorMessage);
+            TestPdfs.AssertDrawnInRect(document.GetBytes(), "Name");
         }
     }
 }

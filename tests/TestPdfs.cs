@@ -1,6 +1,7 @@
 using System.IO;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using Xunit;
 
 namespace Evrinex.MultiPlatformSDK.Embed.Tests
 {
@@ -76,6 +77,29 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
         public static PdfDictionary NormalAppearance(PdfDictionary widget)
         {
             return (PdfDictionary)PdfReader.GetPdfObject(widget.GetAsDict(PdfName.Ap).Get(PdfName.N));
+        }
+
+        /// <summary>
+        /// Asserts that each widget of the named field is drawn in its /Rect: the /Matrix of its
+        /// normal appearance turns by /MK /R, and the /BBox, so turned, has the /Rect's size.
+        /// </summary>
+        public static void AssertDrawnInRect(byte[] pdf, string name)
+        {
+            AcroFields.Item item = new PdfReader(pdf).AcroFields.GetFieldItem(name);
+            for (int i = 0; i < item.Size; i++)
+            {
+                PdfDictionary widget = item.GetWidget(i);
+                PdfDictionary appearance = NormalAppearance(widget);
+                PdfArray matrix = appearance.GetAsArray(PdfName.Matrix);
+                int turn = matrix == null ? 0 : (int)System.Math.Round(System.Math.Atan2(
+                    matrix.GetAsNumber(1).FloatValue, matrix.GetAsNumber(0).FloatValue) * 180 / System.Math.PI);
+                Assert.Equal(widget.GetAsDict(PdfName.Mk).GetAsNumber(PdfName.R).IntValue % 360, (turn + 360) % 360);
+                Rectangle box = PdfReader.GetNormalizedRectangle(appearance.GetAsArray(PdfName.Bbox));
+                Rectangle rect = PdfReader.GetNormalizedRectangle(widget.GetAsArray(PdfName.Rect));
+                if (turn % 180 != 0)
+                    box = box.Rotate();
+                Assert.Equal(new[] { rect.Width, rect.Height }, new[] { box.Width, box.Height });
+            }
         }
 
         /// <summary>The content of the widget's normal appearance stream.</summary>
