@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using iTextSharp.text.pdf;
 using iTextSharp.text;
@@ -357,11 +358,12 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 									int angle = 0;
 									if (mk != null && mk.GetAsNumber(PdfName.R) != null)
 										angle = mk.GetAsNumber(PdfName.R).IntValue;
-									// Rectangle coordinates are parsed from their printed text.
-									Rectangle boundaryKid = new Rectangle(float.Parse(rd[0].ToString())
-														, float.Parse(rd[1].ToString())
-														, float.Parse(rd[2].ToString())
-														, float.Parse(rd[3].ToString()));
+									// Rectangle coordinates are parsed from their printed text, which
+									// PDF writes with a point whatever the culture.
+									Rectangle boundaryKid = new Rectangle(float.Parse(rd[0].ToString(), CultureInfo.InvariantCulture)
+														, float.Parse(rd[1].ToString(), CultureInfo.InvariantCulture)
+														, float.Parse(rd[2].ToString(), CultureInfo.InvariantCulture)
+														, float.Parse(rd[3].ToString(), CultureInfo.InvariantCulture));
 									// /Rect is in the page's own space, and the drawing's box is
 									// the box before its turn.
 									if (angle % 180 != 0)
@@ -625,13 +627,16 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				AcroFields.Item fField = reader.AcroFields.GetFieldItem(Metadata.FieldName);
 				PdfDictionary merged1 = fField.GetMerged(0);
 				PdfNumber flagPosn = merged1.GetAsNumber(PdfName.FF);
+				bool fieldEditable = false;
 				if (flagPosn != null)
 				{
 					// Editable is set only when both the combo and edit bits are present. It is
-					// never cleared here, so an earlier true persists on this instance.
+					// never cleared here, so an earlier true persists on this instance; the
+					// selection itself follows the field's own bits.
 					if ((flagPosn.IntValue & (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
 					{
 						_editable = true;
+						fieldEditable = true;
 					}
 				}
 				using (MemoryStream byteStream = new MemoryStream())
@@ -642,7 +647,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					List<string> itemList = new List<string>();
 					if (array != null)
 						itemList = array.ToList();
-					if (_editable || itemList.Contains(itemText))
+					if (fieldEditable || itemList.Contains(itemText))
 					{
 						// This stamper runs in append mode, writing the selection as an
 						// incremental update. Add uses non-append mode and rewrites the file.
@@ -929,11 +934,17 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 		private BaseColor GetBaseColor(PdfArray arr)
 		{
 			PdfObject[] val = arr.ToArray();
-			// The first three array entries are read as RGB. An array with fewer entries throws.
+			// One array entry is read as gray, four as CMYK and three as RGB.
 			float[] vals = new float[4];
-			vals[0] = Convert.ToSingle(val[0].ToString());
-			vals[1] = Convert.ToSingle(val[1].ToString());
-			vals[2] = Convert.ToSingle(val[2].ToString());
+			vals[0] = Convert.ToSingle(val[0].ToString(), CultureInfo.InvariantCulture);
+			if (val.Length == 1) return new GrayColor(vals[0]);
+			vals[1] = Convert.ToSingle(val[1].ToString(), CultureInfo.InvariantCulture);
+			vals[2] = Convert.ToSingle(val[2].ToString(), CultureInfo.InvariantCulture);
+			if (val.Length == 4)
+			{
+				vals[3] = Convert.ToSingle(val[3].ToString(), CultureInfo.InvariantCulture);
+				return new CmykColor(vals[0], vals[1], vals[2], vals[3]);
+			}
 
 			BaseColor retColor = new BaseColor(vals[0], vals[1], vals[2]);
 			return retColor;
@@ -950,7 +961,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 			{
 				PdfObject pdfo = comboChildDic.GetAsDict(PdfName.BS).Get(PdfName.S);
 				// PDF names print with a leading slash, so "/D" becomes "D" before matching.
-				string finalValue = pdfo.ToString().Substring(1);
+				string finalValue = pdfo == null ? string.Empty : pdfo.ToString().Substring(1);
 
 				switch (finalValue)
 				{
@@ -1004,7 +1015,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				string daString = da.ToString();
 				// A default appearance such as "/Helv 12 Tf 0 0 1 rg" splits into seven tokens.
 				// Tokens 3 to 5 are read as colour components, so 0 0 1 becomes RGB 0, 0, 255.
-				// Strings with six or fewer tokens keep the current font colour.
+				// Strings with six or fewer tokens keep the default text colour.
 				string[] selString = daString.Split(' ');
 				int selStringCount = selString.Count();
 
@@ -1014,20 +1025,20 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				if (selStringCount > 5)
 				{
 					float out1;
-					bool bsucces1 = float.TryParse(selString[3], out out1);
-					bool bsucces2 = float.TryParse(selString[4], out out1);
-					bool bsucces3 = float.TryParse(selString[5], out out1);
+					bool bsucces1 = float.TryParse(selString[3], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
+					bool bsucces2 = float.TryParse(selString[4], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
+					bool bsucces3 = float.TryParse(selString[5], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
 					if (bsucces1)
 					{
 						if (bsucces2)
 						{
 							if (bsucces3)
 							{
-								int R = Convert.ToInt32((float.Parse(selString[3]) * 255));
-								int G = Convert.ToInt32((float.Parse(selString[4]) * 255));
-								int B = Convert.ToInt32((float.Parse(selString[5]) * 255));
+								int R = Convert.ToInt32((float.Parse(selString[3], CultureInfo.InvariantCulture) * 255));
+								int G = Convert.ToInt32((float.Parse(selString[4], CultureInfo.InvariantCulture) * 255));
+								int B = Convert.ToInt32((float.Parse(selString[5], CultureInfo.InvariantCulture) * 255));
 								System.Drawing.Color TextColor = System.Drawing.Color.FromArgb(R, G, B);
-								this.Style.FontColor = TextColor;
+								kidField.TextColor = new BaseColor(TextColor);
 							}
 						}
 					}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Evrinex.MultiPlatformSDK.Embed.PDFDocuments;
@@ -439,16 +440,15 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                     _pdfDocument.UpdateBytes(_pdfdocument);
                                     return false;
                                 }
-                                // This assignment replaces every bit gathered above, so the stored
-                                // flags become comb only.
-                                option = PdfFormField.FF_COMB;
+                                // The comb bit joins the bits gathered above.
+                                option |= PdfFormField.FF_COMB;
                                 parentDic.Put(PdfName.MAXLEN, new iTextSharp.text.pdf.PdfNumber(_combCharacters));
                             }
                             else
                             {
                                 iTextSharp.text.pdf.PdfNumber ffInstance = mergedDic.GetAsNumber(PdfName.FF);
-                                int FFInt = ffInstance.IntValue;
-                                if ((FFInt & PdfFormField.FF_COMB) == PdfFormField.FF_COMB) option = PdfFormField.FF_COMB;
+                                int FFInt = ffInstance == null ? 0 : ffInstance.IntValue;
+                                if ((FFInt & PdfFormField.FF_COMB) == PdfFormField.FF_COMB) option |= PdfFormField.FF_COMB;
                                 if (_applyCharLimit)
                                 {
                                     parentDic.Put(PdfName.MAXLEN, new iTextSharp.text.pdf.PdfNumber(_characterLimit));
@@ -456,7 +456,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                 }
                                 else if (_combCharacters > 0)
                                 {
-                                    option = PdfFormField.FF_COMB;
+                                    option |= PdfFormField.FF_COMB;
                                     parentDic.Put(PdfName.MAXLEN, new iTextSharp.text.pdf.PdfNumber(_combCharacters));
                                 }
                                 else
@@ -479,7 +479,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                             annot.Flags = SetFieldVisibility(0);
                             new iTextSharp.text.pdf.PdfNumber(option);
                             parentDic.Put(PdfName.FF, new iTextSharp.text.pdf.PdfNumber(option));
-                            dv = (PdfString)parentDic.Get(PdfName.DV);
+                            // A field with no stored default has an empty one.
+                            dv = (PdfString)parentDic.Get(PdfName.DV) ?? new PdfString();
                             value = (PdfString)parentDic.Get(PdfName.V);
                             parentDic.Put(PdfName.DV, new PdfString(_defaultValue));
                             // V is overwritten only when the field still shows its old default, or
@@ -545,12 +546,12 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                 {
                                     PdfArray startingPointRect = textDic.GetAsArray(PdfName.RECT);
                                     PdfDictionary mk = textDic.GetAsDict(PdfName.MK);
-                                    PdfNumber widgetNum = mk.GetAsNumber(PdfName.R);
-                                    int widgetValue = widgetNum.IntValue;
-                                    Rectangle txtRect = new Rectangle(float.Parse(startingPointRect[0].ToString()),
-                                    float.Parse(startingPointRect[1].ToString()),
-                                    float.Parse(startingPointRect[2].ToString()),
-                                    float.Parse(startingPointRect[3].ToString()));
+                                    PdfNumber widgetNum = mk == null ? null : mk.GetAsNumber(PdfName.R);
+                                    int widgetValue = widgetNum == null ? 0 : widgetNum.IntValue;
+                                    Rectangle txtRect = new Rectangle(float.Parse(startingPointRect[0].ToString(), CultureInfo.InvariantCulture),
+                                    float.Parse(startingPointRect[1].ToString(), CultureInfo.InvariantCulture),
+                                    float.Parse(startingPointRect[2].ToString(), CultureInfo.InvariantCulture),
+                                    float.Parse(startingPointRect[3].ToString(), CultureInfo.InvariantCulture));
                                     // /Rect is in the page's own space, and the drawing's box is
                                     // the box before its turn.
                                     if (widgetValue % 180 != 0) txtRect = txtRect.Rotate();
@@ -592,8 +593,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         }
 
         /// <summary>
-        /// Removes the text box named in Metadata. The call is refused on signed documents and when
-        /// changes are not permitted.
+        /// Removes the text box named in Metadata. The call is refused on signed documents, when
+        /// changes are not permitted and when the name belongs to another type of field.
         /// </summary>
         public override bool Delete()
         {
@@ -658,6 +659,11 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                         if (FieldTypesEx.TextBox == _pdfDocument.GetFieldType(Metadata.FieldName))
                         {
                             DeleteFormField(_pdfDocument);
+                        }
+                        else
+                        {
+                            _errorMessage = ERROR_MSG_BAD_FIELD_NAME_ADD;
+                            return false;
                         }
                     }
                 }
@@ -1156,8 +1162,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                     PdfObject objName = txtDic.GetAsDict(PdfName.BS).Get(PdfName.S);
                     // The PDF name prints with a leading slash, for example "/D", which is dropped
                     // before the match.
-                    string nameStyle = objName.ToString().Substring(1);
-                    int nameLength = objName.Length;
+                    string nameStyle = objName == null ? string.Empty : objName.ToString().Substring(1);
+                    int nameLength = objName == null ? 0 : objName.Length;
                     switch (nameStyle)
                     {
                         //Border Style
@@ -1214,9 +1220,9 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                     if (noOfStatements > 5)
                     {
                         float convValue = 0;
-                        bool isSuccess1 = float.TryParse(daArray[3], out convValue);
-                        bool isSuccess2 = float.TryParse(daArray[4], out convValue);
-                        bool isSuccess3 = float.TryParse(daArray[5], out convValue);
+                        bool isSuccess1 = float.TryParse(daArray[3], NumberStyles.Float, CultureInfo.InvariantCulture, out convValue);
+                        bool isSuccess2 = float.TryParse(daArray[4], NumberStyles.Float, CultureInfo.InvariantCulture, out convValue);
+                        bool isSuccess3 = float.TryParse(daArray[5], NumberStyles.Float, CultureInfo.InvariantCulture, out convValue);
 
                         if (isSuccess1)
                         {
@@ -1227,9 +1233,9 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                     // DA colour components run from 0 to 1 and are scaled to 0 to
                                     // 255. For example, 0.5 * 255 = 127.5, and Convert.ToInt32
                                     // rounds that to even, giving 128.
-                                    int r = System.Convert.ToInt32(float.Parse(daArray[3]) * 255);
-                                    int g = System.Convert.ToInt32(float.Parse(daArray[4]) * 255);
-                                    int b = System.Convert.ToInt32(float.Parse(daArray[5]) * 255);
+                                    int r = System.Convert.ToInt32(float.Parse(daArray[3], CultureInfo.InvariantCulture) * 255);
+                                    int g = System.Convert.ToInt32(float.Parse(daArray[4], CultureInfo.InvariantCulture) * 255);
+                                    int b = System.Convert.ToInt32(float.Parse(daArray[5], CultureInfo.InvariantCulture) * 255);
                                     System.Drawing.Color color = System.Drawing.Color.FromArgb(r, g, b);
                                     txtField.TextColor = new BaseColor(color);
                                 }
@@ -1253,9 +1259,9 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                 // Rotation and colours come from the widget's MK dictionary. Background and border
                 // colours are applied only when present.
                 PdfDictionary mkDic = txtDic.GetAsDict(PdfName.MK);
-                PdfNumber xPosRotationNumeric = mkDic.GetAsNumber(PdfName.R);
+                PdfNumber xPosRotationNumeric = mkDic == null ? null : mkDic.GetAsNumber(PdfName.R);
 
-                int xPosRotation = xPosRotationNumeric.IntValue;
+                int xPosRotation = xPosRotationNumeric == null ? 0 : xPosRotationNumeric.IntValue;
                 txtField.Rotation = xPosRotation;
                 if (mkDic != null)
                 {
@@ -1275,15 +1281,21 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         }
 
         /// <summary>
-        /// Only the first three entries are read, as RGB values from 0 to 1.
+        /// One entry is read as gray, four as CMYK and three as RGB, each from 0 to 1.
         /// </summary>
         private BaseColor GetBaseColor(PdfArray arr)
         {
             iTextSharp.text.pdf.PdfObject[] cArray = arr.ToArray();
             float[] cPoints = new float[4];
-            cPoints[0] = System.Convert.ToSingle(cArray[0].ToString());
-            cPoints[1] = System.Convert.ToSingle(cArray[1].ToString());
-            cPoints[2] = System.Convert.ToSingle(cArray[2].ToString());
+            cPoints[0] = System.Convert.ToSingle(cArray[0].ToString(), CultureInfo.InvariantCulture);
+            if (cArray.Length == 1) return new GrayColor(cPoints[0]);
+            cPoints[1] = System.Convert.ToSingle(cArray[1].ToString(), CultureInfo.InvariantCulture);
+            cPoints[2] = System.Convert.ToSingle(cArray[2].ToString(), CultureInfo.InvariantCulture);
+            if (cArray.Length == 4)
+            {
+                cPoints[3] = System.Convert.ToSingle(cArray[3].ToString(), CultureInfo.InvariantCulture);
+                return new CmykColor(cPoints[0], cPoints[1], cPoints[2], cPoints[3]);
+            }
             BaseColor color = new BaseColor(cPoints[0], cPoints[1], cPoints[2]);
             return color;
 

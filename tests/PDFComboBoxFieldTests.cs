@@ -245,6 +245,26 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
         }
 
         [Fact]
+        public void AWidgetIsAddedUnderACommaCultureToAFieldWithFractionalRectAndColours()
+        {
+            PDFDocument document = new PDFDocument(TestPdfs.Blank());
+            PDFComboBoxField first = NewComboBox(document);
+            first.Metadata.StartingX = 72.5f;
+            first.Style.FontColor = System.Drawing.Color.Gray;
+            first.Style.FillColor = System.Drawing.Color.Gray;
+            first.AddItem("Red", "r");
+            Assert.True(first.Add(), first.ErrorMessage);
+
+            TestPdfs.UnderCulture("de-DE", () =>
+            {
+                PDFComboBoxField second = NewComboBox(document, y: 300);
+                second.AddItem("Red", "r");
+                Assert.True(second.Add(), second.ErrorMessage);
+            });
+            TestPdfs.AssertDrawnInRect(document.GetBytes(), "Colour");
+        }
+
+        [Fact]
         public void EveryWidgetIsDrawnInItsRectTurnedByItsRotation()
         {
             PDFDocument turnedPage = new PDFDocument(TestPdfs.Blank(rotation: 90));

@@ -293,6 +293,66 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
         }
 
         [Fact]
+        public void AWidgetAddedToACombFieldKeepsItsOtherFlags()
+        {
+            PDFDocument document = new PDFDocument(TestPdfs.Blank());
+            for (int y = 100; y <= 500; y += 200)
+            {
+                PDFTextBoxField field = NewTextBox(document, y: y);
+                field.Metadata.ReadOnly = true;
+                if (y < 500) field.CombCharacters = 5;
+                Assert.True(field.Add(), field.ErrorMessage);
+
+                int flags = TestPdfs.Merged(document.GetBytes(), "Name").GetAsNumber(PdfName.Ff).IntValue;
+                int kept = 1 + PdfFormField.FF_DONOTSCROLL + PdfFormField.FF_COMB;
+                Assert.Equal(kept, flags & kept);
+            }
+        }
+
+        [Fact]
+        public void AWidgetIsAddedToAFieldWithNoDefaultFlagsOrRotationAndKeepsItsValue()
+        {
+            PDFDocument document = new PDFDocument(TestPdfs.Blank());
+            PDFTextBoxField first = NewTextBox(document);
+            first.DefaultValue = "Typed";
+            Assert.True(first.Add(), first.ErrorMessage);
+            document.UpdateBytes(TestPdfs.Stamp(document.GetBytes(), stamper =>
+            {
+                PdfDictionary widget = stamper.AcroFields.GetFieldItem("Name").GetWidget(0);
+                widget.Remove(PdfName.Mk);
+                widget.GetAsDict(PdfName.Parent).Remove(PdfName.Dv);
+                widget.GetAsDict(PdfName.Parent).Remove(PdfName.Ff);
+            }));
+
+            PDFTextBoxField second = NewTextBox(document, y: 300);
+            Assert.True(second.Add(), second.ErrorMessage);
+
+            AcroFields.Item item = new PdfReader(document.GetBytes()).AcroFields.GetFieldItem("Name");
+            Assert.Equal(2, item.Size);
+            Assert.Equal("Typed", item.GetMerged(0).GetAsString(PdfName.V).ToUnicodeString());
+            Assert.Contains("(Typed)Tj", TestPdfs.AppearanceText(item.GetWidget(0)));
+            Assert.Contains("(Typed)Tj", TestPdfs.AppearanceText(item.GetWidget(1)));
+        }
+
+        [Fact]
+        public void AWidgetIsAddedUnderACommaCultureToAFieldWithFractionalRectAndColours()
+        {
+            PDFDocument document = new PDFDocument(TestPdfs.Blank());
+            PDFTextBoxField first = NewTextBox(document);
+            first.Metadata.StartingX = 72.5f;
+            first.Style.FontColor = System.Drawing.Color.Gray;
+            first.Style.FillColor = System.Drawing.Color.Gray;
+            Assert.True(first.Add(), first.ErrorMessage);
+
+            TestPdfs.UnderCulture("de-DE", () =>
+            {
+                PDFTextBoxField second = NewTextBox(document, y: 300);
+                Assert.True(second.Add(), second.ErrorMessage);
+            });
+            TestPdfs.AssertDrawnInRect(document.GetBytes(), "Name");
+        }
+
+        [Fact]
         public void OrientationPlusPageRotationWrapsBy360()
         {
             PDFDocument document = new PDFDocument(TestPdfs.Blank(rotation: 180));

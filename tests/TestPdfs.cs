@@ -102,6 +102,21 @@ namespace Evrinex.MultiPlatformSDK.Embed.Tests
             }
         }
 
+        /// <summary>Runs the action with the named culture as the current culture.</summary>
+        public static void UnderCulture(string name, System.Action action)
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
         /// <summary>The content of the widget's normal appearance stream.</summary>
         public static string AppearanceText(PdfDictionary widget)
         {
