@@ -34,7 +34,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         private byte[] _pdfdocument;
 
         private string _defaultValue = string.Empty;
-        private TextAlignOptions _textAlignOpttions;
+        private TextAlignOptions _textAlign;
         private uint _combCharacters;
         private uint _characterLimit;
         private Boolean _scrollText;
@@ -57,8 +57,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
         public TextAlignOptions TextAlign
         {
-            get { return _textAlignOpttions; }
-            set { _textAlignOpttions = value; }
+            get { return _textAlign; }
+            set { _textAlign = value; }
         }
 
         public bool IsPasswordField
@@ -134,12 +134,12 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                 float completePdfHeight = 0;
                 int rotationAngle = (int)Metadata.Orientation;
                 int fieldPropValues = 0;
-                int fieldVisibiltyC = 0;
+                int visibilityFlags = 0;
 
                 // Any signed signature blocks the change, since adding a field afterwards would
                 // alter the signed content.
-                List<string> SigInfo = _pdfDocument.GetFieldList(FieldTypes.SignedSignature);
-                if (SigInfo != null && SigInfo.Count != 0)
+                List<string> signatures = _pdfDocument.GetFieldList(FieldTypes.SignedSignature);
+                if (signatures != null && signatures.Count != 0)
                 {
                     _errorMessage = ERROR_MSG_SIGNED_DOC_ADD;
                     return false;
@@ -174,12 +174,12 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                     return false;
                 }
 
-                FieldTypesEx ex = _pdfDocument.GetFieldType(Metadata.FieldName);
+                FieldTypesEx fieldType = _pdfDocument.GetFieldType(Metadata.FieldName);
                 // A name not yet in the form is treated as a new text box. An existing name must
                 // already belong to a text box.
-                if (ex == FieldTypesEx.Unknown)
-                    ex = FieldTypesEx.TextBox;
-                if (ex != FieldTypesEx.TextBox)
+                if (fieldType == FieldTypesEx.Unknown)
+                    fieldType = FieldTypesEx.TextBox;
+                if (fieldType != FieldTypesEx.TextBox)
                 {
                     _errorMessage = ERROR_MSG_BAD_FIELD_NAME_ADD;
                     return false;
@@ -292,7 +292,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                             annot.MKBorderColor = new iTextSharp.text.BaseColor(Style.BorderColor);
 
                         annot.MKRotation = rotationAngle;
-                        switch (_textAlignOpttions)
+                        switch (_textAlign)
                         {
                             case TextAlignOptions.Center:
                                 // The Q entry holds 1 for centred and 2 for right text. Left is
@@ -307,7 +307,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                         }
 
                         SetBorderStyles(ref annot);
-                        fieldVisibiltyC = SetFieldVisibility(fieldVisibiltyC);
+                        visibilityFlags = SetFieldVisibility(visibilityFlags);
                         SetFontSize(ref annot, stamper, rect);       
                         // MaxLen is written only for a positive character limit. Comb fields write
                         // their own MaxLen further down.
@@ -342,7 +342,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
                         // Annotation flags control printing, hiding and locking, and are separate
                         // from the field flags in Ff.
-                        annot.Flags = fieldVisibiltyC;
+                        annot.Flags = visibilityFlags;
 
                         txtField.Put(PdfName.FF,
                             new iTextSharp.text.pdf.PdfNumber(fieldPropValues));
@@ -350,9 +350,9 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                         // The appearance is built with the final flags so that comb cells,
                         // password masking and multiline wrapping show up before a viewer
                         // regenerates the field.
-                        PdfAppearance piAppearance = SetFieldAppearance(stamper, rect, fieldPropValues, _defaultValue, rotationAngle);
+                        PdfAppearance appearance = SetFieldAppearance(stamper, rect, fieldPropValues, _defaultValue, rotationAngle);
 
-                        annot.SetAppearance(PdfName.N, piAppearance);
+                        annot.SetAppearance(PdfName.N, appearance);
                         // The widget is added to the page, and then the parent field is added with
                         // the widget as its only kid.
                         stamper.AddAnnotation(annot, Metadata.PageNumber);
@@ -522,8 +522,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                             annot.Put(PdfName.Q, qNum);
                             annot.MKRotation = reader.GetPageRotation(Metadata.PageNumber);
 
-                            PdfAppearance piAppearance = SetFieldAppearance(stamper, rect, option, value.ToString(), reader.GetPageRotation(Metadata.PageNumber));
-                            annot.SetAppearance(PdfName.N, piAppearance);
+                            PdfAppearance appearance = SetFieldAppearance(stamper, rect, option, value.ToString(), reader.GetPageRotation(Metadata.PageNumber));
+                            annot.SetAppearance(PdfName.N, appearance);
                         }
                         else
                         {
@@ -544,17 +544,17 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                 PdfDictionary textDic = kids.GetAsDict(j);
                                 if (textDic != null)
                                 {
-                                    PdfArray startingPointRect = textDic.GetAsArray(PdfName.RECT);
+                                    PdfArray kidRect = textDic.GetAsArray(PdfName.RECT);
                                     PdfDictionary mk = textDic.GetAsDict(PdfName.MK);
-                                    PdfNumber widgetNum = mk == null ? null : mk.GetAsNumber(PdfName.R);
-                                    int widgetValue = widgetNum == null ? 0 : widgetNum.IntValue;
-                                    Rectangle txtRect = new Rectangle(float.Parse(startingPointRect[0].ToString(), CultureInfo.InvariantCulture),
-                                    float.Parse(startingPointRect[1].ToString(), CultureInfo.InvariantCulture),
-                                    float.Parse(startingPointRect[2].ToString(), CultureInfo.InvariantCulture),
-                                    float.Parse(startingPointRect[3].ToString(), CultureInfo.InvariantCulture));
+                                    PdfNumber rotationNumber = mk == null ? null : mk.GetAsNumber(PdfName.R);
+                                    int rotation = rotationNumber == null ? 0 : rotationNumber.IntValue;
+                                    Rectangle txtRect = new Rectangle(float.Parse(kidRect[0].ToString(), CultureInfo.InvariantCulture),
+                                    float.Parse(kidRect[1].ToString(), CultureInfo.InvariantCulture),
+                                    float.Parse(kidRect[2].ToString(), CultureInfo.InvariantCulture),
+                                    float.Parse(kidRect[3].ToString(), CultureInfo.InvariantCulture));
                                     // /Rect is in the page's own space, and the drawing's box is
                                     // the box before its turn.
-                                    if (widgetValue % 180 != 0) txtRect = txtRect.Rotate();
+                                    if (rotation % 180 != 0) txtRect = txtRect.Rotate();
 
                                     iTextSharp.text.pdf.TextField txtField = new iTextSharp.text.pdf.TextField(stamper.Writer,
                                         txtRect, Metadata.FieldName);
@@ -605,8 +605,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
             try
             {
-                List<string> SigInfo = _pdfDocument.GetFieldList(FieldTypes.SignedSignature);
-                if (SigInfo != null && SigInfo.Count != 0)
+                List<string> signatures = _pdfDocument.GetFieldList(FieldTypes.SignedSignature);
+                if (signatures != null && signatures.Count != 0)
                 {
                     _errorMessage = ERROR_MSG_SIGNED_DOC_DELETE;
                     return false;
@@ -767,7 +767,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                 // bytes instead of rewriting the file.
                                 stamper = new iTextSharp.text.pdf.PdfStamper(reader, stream, '\0', true);
                                 AcroFields fields1 = stamper.AcroFields;
-                                SetFieldFlags(fields1);
+                                ReadFieldSettings(fields1);
 
                                 string checkCharLimit = null;
                                 if (!string.IsNullOrEmpty(fieldValue))
@@ -840,7 +840,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                 }
                 // The stored flags are read before the line breaks are handled, so multiline
                 // detection follows the document rather than the setters.
-                SetFieldFlags(acroFields);
+                ReadFieldSettings(acroFields);
 
                 if (_multiline)
                 {
@@ -864,7 +864,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         /// that is embedded, turned by the widget's /MK /R. BorderWidth is truncated to an integer.
         /// </summary>
         private PdfAppearance SetFieldAppearance(iTextSharp.text.pdf.PdfStamper stamper,
-        Rectangle rect, int fieldProperiesVal, string fieldVal, int rotation)
+        Rectangle rect, int fieldFlags, string fieldVal, int rotation)
         {
             string fName = GetFontFaceName(Style.FontFace);
             BaseFont bf = BaseFont.CreateFont(fName, "winansi", true);
@@ -877,7 +877,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
             if (!(IsMultiline) && fieldVal.Contains("\r\n") && fieldVal.Contains("\r"))
                 fieldVal = fieldVal.Replace("\r\n", " ").Trim();
             text.Text = fieldVal;
-            text.Options = fieldProperiesVal;
+            text.Options = fieldFlags;
             if (Style.FontColor == System.Drawing.Color.Empty)
                 text.TextColor = BaseColor.BLACK;
             else
@@ -886,7 +886,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
             }
             text.Font = bf;
             text.FontSize = Style.FontSize;
-            switch (_textAlignOpttions)
+            switch (_textAlign)
             {
                 case TextAlignOptions.Center:
                     text.Alignment = iTextSharp.text.Element.ALIGN_CENTER;
@@ -957,29 +957,29 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         /// Returns the annotation flags for the chosen visibility. VisiblePrintDisabled keeps only
         /// the lock bit, so the field is shown but not printed.
         /// </summary>
-        private int SetFieldVisibility(int fieldVisibiltyC)
+        private int SetFieldVisibility(int visibilityFlags)
         {
-            int XstateValue = 0;
-            if (Metadata.Locked) XstateValue = PdfAnnotation.FLAGS_LOCKED;
+            int lockFlag = 0;
+            if (Metadata.Locked) lockFlag = PdfAnnotation.FLAGS_LOCKED;
             switch (Metadata.Visibility)
             {
                 case VisibilityOptions.Hidden:
                     // Addition binds tighter than bitwise OR, so this is (locked + Print) |
                     // Hidden. The locked and print bits are distinct, so the addition acts like
                     // OR.
-                    fieldVisibiltyC = XstateValue + PdfAnnotation.FLAGS_PRINT | PdfAnnotation.FLAGS_HIDDEN;
+                    visibilityFlags = lockFlag + PdfAnnotation.FLAGS_PRINT | PdfAnnotation.FLAGS_HIDDEN;
                     break;
                 case VisibilityOptions.HiddenPrintEnabled:
-                    fieldVisibiltyC = XstateValue + PdfAnnotation.FLAGS_PRINT | PdfAnnotation.FLAGS_NOVIEW;
+                    visibilityFlags = lockFlag + PdfAnnotation.FLAGS_PRINT | PdfAnnotation.FLAGS_NOVIEW;
                     break;
                 case VisibilityOptions.VisiblePrintDisabled:
-                    fieldVisibiltyC = XstateValue;
+                    visibilityFlags = lockFlag;
                     break;
                 default:
-                    fieldVisibiltyC = XstateValue + PdfAnnotation.FLAGS_PRINT;
+                    visibilityFlags = lockFlag + PdfAnnotation.FLAGS_PRINT;
                     break;
             }
-            return fieldVisibiltyC;
+            return visibilityFlags;
         }
 
         /// <summary>
@@ -1008,7 +1008,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
         }
 
-        private void SetFieldFlags(AcroFields acroFields)
+        private void ReadFieldSettings(AcroFields acroFields)
         {
             // The field's current value is loaded into _defaultValue, and GetValue returns it from
             // there.
@@ -1056,20 +1056,20 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                         {
                             if (numberItem.IntValue == 1)
                             {
-                                _textAlignOpttions = TextAlignOptions.Center;
+                                _textAlign = TextAlignOptions.Center;
                             }
                             else if (numberItem.IntValue == 2)
                             {
-                                _textAlignOpttions = TextAlignOptions.Right;
+                                _textAlign = TextAlignOptions.Right;
                             }
                             else
                             {
-                                _textAlignOpttions = TextAlignOptions.Left;
+                                _textAlign = TextAlignOptions.Left;
                             }
                         }
                         else
                         {
-                            _textAlignOpttions = TextAlignOptions.Left;
+                            _textAlign = TextAlignOptions.Left;
                         }
                     }
 
@@ -1259,10 +1259,10 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                 // Rotation and colours come from the widget's MK dictionary. Background and border
                 // colours are applied only when present.
                 PdfDictionary mkDic = txtDic.GetAsDict(PdfName.MK);
-                PdfNumber xPosRotationNumeric = mkDic == null ? null : mkDic.GetAsNumber(PdfName.R);
+                PdfNumber rotationNumber = mkDic == null ? null : mkDic.GetAsNumber(PdfName.R);
 
-                int xPosRotation = xPosRotationNumeric == null ? 0 : xPosRotationNumeric.IntValue;
-                txtField.Rotation = xPosRotation;
+                int rotation = rotationNumber == null ? 0 : rotationNumber.IntValue;
+                txtField.Rotation = rotation;
                 if (mkDic != null)
                 {
                     PdfArray backgroundColor = mkDic.GetAsArray(PdfName.BG);
