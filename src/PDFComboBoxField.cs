@@ -15,7 +15,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 	/// </summary>
 	public class PDFComboBoxField : PDFFormField
 	{
-		#region "Defautl variables"
+		#region "Default variables"
 		private PDFDocument _pdfDocument;
 		private string _errorMessage;
 		private bool _editable;
@@ -149,22 +149,22 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					return false;
 				}
 				//Check Page Number
-				bool bPageExists = false;
-				bPageExists = this._pdfDocument.PageExists(Metadata.PageNumber);
-				if (bPageExists == false)
+				bool pageExists = false;
+				pageExists = this._pdfDocument.PageExists(Metadata.PageNumber);
+				if (pageExists == false)
 				{
 					this._errorMessage = ERROR_MSG_BAD_PAGE_NUMBER;
 					return false;
 				}
-				FieldTypesEx bFieldExists = FieldTypesEx.None;
-				bFieldExists = this._pdfDocument.GetFieldType(Metadata.FieldName);
+				FieldTypesEx fieldType = FieldTypesEx.None;
+				fieldType = this._pdfDocument.GetFieldType(Metadata.FieldName);
 				// A name not yet in the document counts as a combo box, so both new fields and
 				// extra widgets for an existing combo pass this check.
-				if (bFieldExists == FieldTypesEx.None)
+				if (fieldType == FieldTypesEx.None)
 				{
-					bFieldExists = FieldTypesEx.ComboBox;
+					fieldType = FieldTypesEx.ComboBox;
 				}
-				switch (bFieldExists)
+				switch (fieldType)
 				{
 					case FieldTypesEx.ComboBox:
 						break;
@@ -303,27 +303,27 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 							// The flags are rebuilt from scratch, not merged, so any other bits
 							// the existing parent held are dropped. For example, read-only,
 							// non-editable and required gives 1 + FF_COMBO + FF_REQUIRED.
-							int flagPosition = 0;
+							int flags = 0;
 							if (this.Metadata.ReadOnly)
-								flagPosition += 1;
+								flags += 1;
 							if (_editable)
 							{
-								flagPosition += (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT);
+								flags += (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT);
 							}
 							else
 							{
-								flagPosition += (int)(PdfFormField.FF_COMBO);
+								flags += (int)(PdfFormField.FF_COMBO);
 							}
 							if (this._sortItems == true)
 							{
-								flagPosition += FF_SORT;
+								flags += FF_SORT;
 							}
 							if (this.Metadata.Required)
 							{
-								flagPosition += (int)PdfFormField.FF_REQUIRED;
+								flags += (int)PdfFormField.FF_REQUIRED;
 							}
 
-							parent.Put(PdfName.FF, new PdfNumber(flagPosition));
+							parent.Put(PdfName.FF, new PdfNumber(flags));
 							parent.Put(PdfName.OPT, opts);
 							if (!string.IsNullOrEmpty(_defaultSelection))
 							{
@@ -353,17 +353,17 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 								PdfDictionary kid = kids.GetAsDict(i);
 								if (kid != null)
 								{
-									PdfArray rd = kid.GetAsArray(PdfName.RECT);
+									PdfArray kidRect = kid.GetAsArray(PdfName.RECT);
 									PdfDictionary mk = kid.GetAsDict(PdfName.MK);
 									int angle = 0;
 									if (mk != null && mk.GetAsNumber(PdfName.R) != null)
 										angle = mk.GetAsNumber(PdfName.R).IntValue;
 									// Rectangle coordinates are parsed from their printed text, which
 									// PDF writes with a point whatever the culture.
-									Rectangle boundaryKid = new Rectangle(float.Parse(rd[0].ToString(), CultureInfo.InvariantCulture)
-														, float.Parse(rd[1].ToString(), CultureInfo.InvariantCulture)
-														, float.Parse(rd[2].ToString(), CultureInfo.InvariantCulture)
-														, float.Parse(rd[3].ToString(), CultureInfo.InvariantCulture));
+									Rectangle boundaryKid = new Rectangle(float.Parse(kidRect[0].ToString(), CultureInfo.InvariantCulture)
+														, float.Parse(kidRect[1].ToString(), CultureInfo.InvariantCulture)
+														, float.Parse(kidRect[2].ToString(), CultureInfo.InvariantCulture)
+														, float.Parse(kidRect[3].ToString(), CultureInfo.InvariantCulture));
 									// /Rect is in the page's own space, and the drawing's box is
 									// the box before its turn.
 									if (angle % 180 != 0)
@@ -392,10 +392,10 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 										// value and mapped to its display text. If no item has
 										// that export value, it is treated as display text. If
 										// neither matches, IndexOf yields -1.
-										string selectionIndex = _items.FirstOrDefault(pair => pair.Value == _defaultSelection).Key;
-										if (!string.IsNullOrEmpty(selectionIndex))
+										string selectionText = _items.FirstOrDefault(pair => pair.Value == _defaultSelection).Key;
+										if (!string.IsNullOrEmpty(selectionText))
 										{
-											kidField.ChoiceSelection = Array.IndexOf(comboItemValues, selectionIndex);
+											kidField.ChoiceSelection = Array.IndexOf(comboItemValues, selectionText);
 										}
 										else
 										{
@@ -422,8 +422,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 						// The new widget joins the same Kids array and takes the /Parent of the
 						// first kid, so all widgets share one field value.
 						kids.Add(annot1.IndirectReference);
-						PdfDictionary kid_1 = kids.GetAsDict(0);
-						annot1.Put(PdfName.PARENT, kid_1.Get(PdfName.PARENT));
+						PdfDictionary firstKid = kids.GetAsDict(0);
+						annot1.Put(PdfName.PARENT, firstKid.Get(PdfName.PARENT));
 						stamper.AddAnnotation(annot1, this.Metadata.PageNumber);
 					}
 					// The stamper must be closed before ToArray, or the stream holds an incomplete
@@ -625,15 +625,15 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				// The field's existence was checked above, so fField is expected to be non-null
 				// here.
 				AcroFields.Item fField = reader.AcroFields.GetFieldItem(Metadata.FieldName);
-				PdfDictionary merged1 = fField.GetMerged(0);
-				PdfNumber flagPosn = merged1.GetAsNumber(PdfName.FF);
+				PdfDictionary merged = fField.GetMerged(0);
+				PdfNumber flags = merged.GetAsNumber(PdfName.FF);
 				bool fieldEditable = false;
-				if (flagPosn != null)
+				if (flags != null)
 				{
 					// Editable is set only when both the combo and edit bits are present. It is
 					// never cleared here, so an earlier true persists on this instance; the
 					// selection itself follows the field's own bits.
-					if ((flagPosn.IntValue & (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
+					if ((flags.IntValue & (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
 					{
 						_editable = true;
 						fieldEditable = true;
@@ -651,25 +651,25 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					{
 						// This stamper runs in append mode, writing the selection as an
 						// incremental update. Add uses non-append mode and rewrites the file.
-						PdfStamper stImage = new PdfStamper(reader, byteStream,'\0', true);
+						PdfStamper stamper = new PdfStamper(reader, byteStream,'\0', true);
 						if (itemList.Contains(itemText))
 						{
 							// For a listed item a non-empty exportValue is stored instead of the
 							// display text. An unlisted text is stored only because the field is
 							// editable.
 							if (string.IsNullOrEmpty(exportValue))
-								stImage.AcroFields.SetField(this.Metadata.FieldName, itemText);
+								stamper.AcroFields.SetField(this.Metadata.FieldName, itemText);
 							else
-								stImage.AcroFields.SetField(this.Metadata.FieldName, exportValue);
+								stamper.AcroFields.SetField(this.Metadata.FieldName, exportValue);
 						}
 						else
 						{
-							stImage.AcroFields.SetField(this.Metadata.FieldName, itemText);
+							stamper.AcroFields.SetField(this.Metadata.FieldName, itemText);
 						}
 						// The selection is written back only after the stamper closes.
-						stImage.Close();
-						byte[] imageBytesWithSelection = byteStream.ToArray();
-						_pdfDocument.UpdateBytes(imageBytesWithSelection);
+						stamper.Close();
+						byte[] bytesWithSelection = byteStream.ToArray();
+						_pdfDocument.UpdateBytes(bytesWithSelection);
 					}
 					else
 					{
@@ -724,11 +724,11 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					return null;
 				}
 				AcroFields.Item fField = reader.AcroFields.GetFieldItem(Metadata.FieldName);
-				PdfDictionary merged1 = fField.GetMerged(0);
-				PdfNumber flagPosn = merged1.GetAsNumber(PdfName.FF);
-				if (flagPosn != null)
+				PdfDictionary merged = fField.GetMerged(0);
+				PdfNumber flags = merged.GetAsNumber(PdfName.FF);
+				if (flags != null)
 				{
-					if ((flagPosn.IntValue & (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
+					if ((flags.IntValue & (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
 					{
 						_editable = true;
 					}
@@ -802,7 +802,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				return null;
 			}
 		}
-		#region "Support funtions"
+		#region "Support functions"
 		private void SetAppearance(ref PdfAnnotation annot, PdfStamper stamper, Rectangle rect, string[] comboItemValues)
 		{
 			// rect is as shown on the rotated page, and the drawing's box is the box before its
@@ -812,10 +812,10 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 			kidField.Choices = comboItemValues;
 			if (!string.IsNullOrEmpty(_defaultSelection))
 			{
-				string selectionIndex = _items.FirstOrDefault(x => x.Value == _defaultSelection).Key;
-				if (!string.IsNullOrEmpty(selectionIndex))
+				string selectionText = _items.FirstOrDefault(x => x.Value == _defaultSelection).Key;
+				if (!string.IsNullOrEmpty(selectionText))
 				{
-					kidField.ChoiceSelection = Array.IndexOf(comboItemValues, selectionIndex);
+					kidField.ChoiceSelection = Array.IndexOf(comboItemValues, selectionText);
 				}
 				else
 				{
@@ -871,8 +871,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
             BaseFont bf = null;
             string fontName = GetFontFaceName(this.Style.FontFace);
             bf = FontFactory.GetFont(fontName).BaseFont;
-			PdfAppearance tp = cb.CreateAppearance(rect.Width, rect.Height);
-            PdfAppearance tp1 = (PdfAppearance)tp.Duplicate;
+			PdfAppearance appearance = cb.CreateAppearance(rect.Width, rect.Height);
+            PdfAppearance defaultAppearance = (PdfAppearance)appearance.Duplicate;
 
 			// Font sizes of 300 or more are capped at 300, and the cap is written back to Style.
 			if (Style.FontSize >= 300)
@@ -881,12 +881,12 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 			}
 			// The font and colour go into the default appearance string used when viewers
 			// regenerate the field.
-			tp1.SetFontAndSize(bf, Style.FontSize);
-            tp1.SetColorFill(new BaseColor(Style.FontColor));
+			defaultAppearance.SetFontAndSize(bf, Style.FontSize);
+            defaultAppearance.SetColorFill(new BaseColor(Style.FontColor));
 			kidField.Font = bf;
 			kidField.FontSize = Style.FontSize;
 			kidField.TextColor = new BaseColor(Style.FontColor);
-			annot.DefaultAppearanceString = tp1;
+			annot.DefaultAppearanceString = defaultAppearance;
 
 			// Rotation is the requested orientation plus the page rotation. For example, 90 on a
 			// page rotated 90 gives 180.
@@ -1016,27 +1016,27 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				// A default appearance such as "/Helv 12 Tf 0 0 1 rg" splits into seven tokens.
 				// Tokens 3 to 5 are read as colour components, so 0 0 1 becomes RGB 0, 0, 255.
 				// Strings with six or fewer tokens keep the default text colour.
-				string[] selString = daString.Split(' ');
-				int selStringCount = selString.Count();
+				string[] daTokens = daString.Split(' ');
+				int daTokenCount = daTokens.Count();
 
-				string FontName = selString[0];
+				string FontName = daTokens[0];
 				// Components are assumed to be 0..1. A value above 1 gives more than 255, and
 				// Color.FromArgb throws.
-				if (selStringCount > 5)
+				if (daTokenCount > 5)
 				{
 					float out1;
-					bool bsucces1 = float.TryParse(selString[3], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
-					bool bsucces2 = float.TryParse(selString[4], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
-					bool bsucces3 = float.TryParse(selString[5], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
-					if (bsucces1)
+					bool isSuccess1 = float.TryParse(daTokens[3], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
+					bool isSuccess2 = float.TryParse(daTokens[4], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
+					bool isSuccess3 = float.TryParse(daTokens[5], NumberStyles.Float, CultureInfo.InvariantCulture, out out1);
+					if (isSuccess1)
 					{
-						if (bsucces2)
+						if (isSuccess2)
 						{
-							if (bsucces3)
+							if (isSuccess3)
 							{
-								int R = Convert.ToInt32((float.Parse(selString[3], CultureInfo.InvariantCulture) * 255));
-								int G = Convert.ToInt32((float.Parse(selString[4], CultureInfo.InvariantCulture) * 255));
-								int B = Convert.ToInt32((float.Parse(selString[5], CultureInfo.InvariantCulture) * 255));
+								int R = Convert.ToInt32((float.Parse(daTokens[3], CultureInfo.InvariantCulture) * 255));
+								int G = Convert.ToInt32((float.Parse(daTokens[4], CultureInfo.InvariantCulture) * 255));
+								int B = Convert.ToInt32((float.Parse(daTokens[5], CultureInfo.InvariantCulture) * 255));
 								System.Drawing.Color TextColor = System.Drawing.Color.FromArgb(R, G, B);
 								kidField.TextColor = new BaseColor(TextColor);
 							}
