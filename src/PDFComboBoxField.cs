@@ -1044,12 +1044,12 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					}
 				}
 				// A font name outside the listed short names maps to NotSupported.
-				this.Style.FontFace = GetFontFaceName(FontName);
+				this.Style.FontFace = GetFontFace(FontName);
 			}
 			else
 			{
 				// With no /DA, Helvetica is assumed.
-				this.Style.FontFace = GetFontFaceName("/Helv");
+				this.Style.FontFace = GetFontFace("/Helv");
 			}
             string fontName = GetFontFaceName(this.Style.FontFace);
 			// The font is created with WinAnsi encoding and embedding requested.
@@ -1063,7 +1063,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 (Helvetica /Helv)  (Helvetica-Bold /HeBo) (Helvetica-BoldOblique /HeBO) (Helvetica-Oblique /HeOb)  
 (Times-Bold /TiBo) (Times-BoldItalic /TiBI) (Times-Italic /TiIt) (Times-Roman  /TiRo) 
 (Symbol /Symb) (ZapfDingbats). /ZaDb */
-        private FontFaces GetFontFaceName(string fontName)
+        private FontFaces GetFontFace(string fontName)
 		{
 			// This maps the short PDF font names listed above to FontFaces. Anything else gives
 			// NotSupported.

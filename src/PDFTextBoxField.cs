@@ -1088,7 +1088,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         /// <summary>
         /// Maps the standard form font resource names to FontFaces.
         /// </summary>
-        private FontFaces GetFontFaceName(string fontName)
+        private FontFaces GetFontFace(string fontName)
         {
             FontFaces font = FontFaces.NotSupported;
             try
@@ -1245,12 +1245,12 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
                     // The font is taken from the first DA token, for example "/Helv". Names
                     // outside the table map to NotSupported.
-                    Style.FontFace = GetFontFaceName(fontFaceName);
+                    Style.FontFace = GetFontFace(fontFaceName);
                 }
                 else
                 {
                     // Without a DA string the widget is drawn in Helvetica.
-                    Style.FontFace = GetFontFaceName("/Helv");
+                    Style.FontFace = GetFontFace("/Helv");
                 }
                 string fNames = GetFontFaceName(Style.FontFace);
                 iTextSharp.text.pdf.BaseFont stdfont = BaseFont.CreateFont(fNames, "winansi", true);
