@@ -302,17 +302,18 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
 							// The flags are rebuilt from scratch, not merged, so any other bits
 							// the existing parent held are dropped. For example, read-only,
-							// non-editable and required gives 1 + FF_COMBO + FF_REQUIRED.
+							// non-editable and required gives FF_READ_ONLY + FF_COMBO +
+							// FF_REQUIRED.
 							int flags = 0;
 							if (this.Metadata.ReadOnly)
-								flags += 1;
+								flags += PdfFormField.FF_READ_ONLY;
 							if (_editable)
 							{
-								flags += (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT);
+								flags += PdfFormField.FF_COMBO + PdfFormField.FF_EDIT;
 							}
 							else
 							{
-								flags += (int)(PdfFormField.FF_COMBO);
+								flags += PdfFormField.FF_COMBO;
 							}
 							if (this._sortItems == true)
 							{
@@ -320,7 +321,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 							}
 							if (this.Metadata.Required)
 							{
-								flags += (int)PdfFormField.FF_REQUIRED;
+								flags += PdfFormField.FF_REQUIRED;
 							}
 
 							parent.Put(PdfName.FF, new PdfNumber(flags));
@@ -633,7 +634,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					// Editable is set only when both the combo and edit bits are present. It is
 					// never cleared here, so an earlier true persists on this instance; the
 					// selection itself follows the field's own bits.
-					if ((flags.IntValue & (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
+					if ((flags.IntValue & (PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
 					{
 						_editable = true;
 						fieldEditable = true;
@@ -728,7 +729,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				PdfNumber flags = merged.GetAsNumber(PdfName.FF);
 				if (flags != null)
 				{
-					if ((flags.IntValue & (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (int)(PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
+					if ((flags.IntValue & (PdfFormField.FF_COMBO + PdfFormField.FF_EDIT)) == (PdfFormField.FF_COMBO + PdfFormField.FF_EDIT))
 					{
 						_editable = true;
 					}
@@ -897,7 +898,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 			int lockStatus=0;
 			if (Metadata.Locked)
 			{
-				lockStatus=(int)PdfAnnotation.FLAGS_LOCKED;
+				lockStatus=PdfAnnotation.FLAGS_LOCKED;
 			}
 			switch (Metadata.Visibility)
 			{
@@ -994,13 +995,13 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					switch (borderWidth)
 					{
 						case 2: // Thin   
-							kidField.BorderWidth = (float)2;
+							kidField.BorderWidth = 2;
 							break;
 						case 3: //Thick 
-							kidField.BorderWidth = (float)3;
+							kidField.BorderWidth = 3;
 							break;
 						default: // Medium...
-							kidField.BorderWidth = (float)1;
+							kidField.BorderWidth = 1;
 							break;
 					}
 				}

@@ -295,14 +295,14 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                         switch (_textAlign)
                         {
                             case TextAlignOptions.Center:
-                                // The Q entry holds 1 for centred and 2 for right text. Left is
-                                // left unset because viewers treat a missing Q as 0.
+                                // Left is left unset because viewers treat a missing Q as
+                                // Q_LEFT.
                                 annot.Put(PdfName.Q,
-                                   new iTextSharp.text.pdf.PdfNumber(1));
+                                   new iTextSharp.text.pdf.PdfNumber(PdfFormField.Q_CENTER));
                                 break;
                             case TextAlignOptions.Right:
                                 annot.Put(PdfName.Q,
-                                    new iTextSharp.text.pdf.PdfNumber(2));
+                                    new iTextSharp.text.pdf.PdfNumber(PdfFormField.Q_RIGHT));
                                 break;
                         }
 
@@ -391,23 +391,20 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
                             if (_multiline)
                             {
-                                if (Metadata.ReadOnly) option++;
-                                if (Metadata.Required) option += 2;
+                                if (Metadata.ReadOnly) option += PdfFormField.FF_READ_ONLY;
+                                if (Metadata.Required) option += PdfFormField.FF_REQUIRED;
                                 option += PdfFormField.FF_MULTILINE;
                             }
                             else
                             {
-                                // These are the standard PDF field flag bits: 1 is ReadOnly and 2
-                                // is Required.
                                 if (Metadata.ReadOnly && Metadata.Required)
-                                    option = option + 1 + 2;
+                                    option = option + PdfFormField.FF_READ_ONLY + PdfFormField.FF_REQUIRED;
                                 else if (Metadata.ReadOnly)
-                                    option++;
-                                else if (Metadata.Required) option += 2;
-                                // 8192 is the Password bit and 4194304 is DoNotSpellCheck,
-                                // matching the pair set for password fields in the new-field path.
-                                if (_passwordField) option = option + 8192
-                                    + 4194304;
+                                    option += PdfFormField.FF_READ_ONLY;
+                                else if (Metadata.Required) option += PdfFormField.FF_REQUIRED;
+                                // The same pair as for password fields in the new-field path.
+                                if (_passwordField) option = option + PdfFormField.FF_PASSWORD
+                                    + PdfFormField.FF_DONOTSPELLCHECK;
                             }
 
                             iTextSharp.text.pdf.PdfNumber maxLength = mergedDic.GetAsNumber(PdfName.MAXLEN);
@@ -1054,11 +1051,11 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                         iTextSharp.text.pdf.PdfNumber numberItem = dic.GetAsNumber(PdfName.Q);
                         if (numberItem != null)
                         {
-                            if (numberItem.IntValue == 1)
+                            if (numberItem.IntValue == PdfFormField.Q_CENTER)
                             {
                                 _textAlign = TextAlignOptions.Center;
                             }
-                            else if (numberItem.IntValue == 2)
+                            else if (numberItem.IntValue == PdfFormField.Q_RIGHT)
                             {
                                 _textAlign = TextAlignOptions.Right;
                             }
