@@ -149,15 +149,12 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					return false;
 				}
 				//Check Page Number
-				bool pageExists = false;
-				pageExists = this._pdfDocument.PageExists(Metadata.PageNumber);
-				if (pageExists == false)
+				if (this._pdfDocument.PageExists(Metadata.PageNumber) == false)
 				{
 					this._errorMessage = ERROR_MSG_BAD_PAGE_NUMBER;
 					return false;
 				}
-				FieldTypesEx fieldType = FieldTypesEx.None;
-				fieldType = this._pdfDocument.GetFieldType(Metadata.FieldName);
+				FieldTypesEx fieldType = this._pdfDocument.GetFieldType(Metadata.FieldName);
 				// A name not yet in the document counts as a combo box, so both new fields and
 				// extra widgets for an existing combo pass this check.
 				if (fieldType == FieldTypesEx.None)
@@ -498,8 +495,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					return false;
 				}
 				// Removal and any write-back are done by DeleteFormField.
-				bool delete=DeleteFormField(_pdfDocument);
-				return delete;
+				return DeleteFormField(_pdfDocument);
 			}
 			catch (Exception ex)
 			{
@@ -611,8 +607,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					return false;
 				}
 				// Read-only is checked before fill permission.
-				bool readOnly = IsReadOnly(_pdfDocument);
-				if (readOnly)
+				if (IsReadOnly(_pdfDocument))
 				{
 					this._errorMessage = ERROR_MSG_FIELD_READ_ONLY_SELECT_ITEM;
 					return false;
@@ -669,8 +664,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 						}
 						// The selection is written back only after the stamper closes.
 						stamper.Close();
-						byte[] bytesWithSelection = byteStream.ToArray();
-						_pdfDocument.UpdateBytes(bytesWithSelection);
+						_pdfDocument.UpdateBytes(byteStream.ToArray());
 					}
 					else
 					{
@@ -794,8 +788,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				}
 				// This returns the stored value, which may be an export value rather than display
 				// text.
-				string strGetSelectedItem = reader.AcroFields.GetField(Metadata.FieldName);
-				return strGetSelectedItem;
+				return reader.AcroFields.GetField(Metadata.FieldName);
 			}
 			catch (Exception ex)
 			{
@@ -869,9 +862,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 			kidField.BorderWidth = (int)Style.BorderWidth;
 
 			PdfContentByte cb = stamper.GetUnderContent(Metadata.PageNumber);
-            BaseFont bf = null;
             string fontName = GetFontFaceName(this.Style.FontFace);
-            bf = FontFactory.GetFont(fontName).BaseFont;
+            BaseFont bf = FontFactory.GetFont(fontName).BaseFont;
 			PdfAppearance appearance = cb.CreateAppearance(rect.Width, rect.Height);
             PdfAppearance defaultAppearance = (PdfAppearance)appearance.Duplicate;
 
@@ -947,8 +939,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 				return new CmykColor(vals[0], vals[1], vals[2], vals[3]);
 			}
 
-			BaseColor retColor = new BaseColor(vals[0], vals[1], vals[2]);
-			return retColor;
+			return new BaseColor(vals[0], vals[1], vals[2]);
 		}
 		/// <summary>
 		/// To Set Child Field Appearance like Font size, Font Face, Border and BG etc.

@@ -31,7 +31,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         private const string ERROR_MSG_TEXT_CHAR_LIMIT = "Failed to add field, the value entered must be between 1 to 1000000000.";
 
         private string _errorMessage;
-        private byte[] _pdfdocument;
 
         private string _defaultValue = string.Empty;
         private TextAlignOptions _textAlign;
@@ -165,10 +164,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                     return false;
                 }
 
-                bool isValidPage = false;
-
-                isValidPage = _pdfDocument.PageExists(Metadata.PageNumber);
-                if (!isValidPage)
+                if (!_pdfDocument.PageExists(Metadata.PageNumber))
                 {
                     _errorMessage = ERROR_MSG_BAD_PAGE_NUMBER;
                     return false;
@@ -365,7 +361,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                     else
                     {
                         //field already exist, update the existing field annotation
-                        FieldTypesEx fieldTypes = _pdfDocument.GetFieldType(Metadata.FieldName);
                         PdfAnnotation annot = new PdfAnnotation(stamper.Writer, rect);
                         annot.Put(PdfName.TYPE, PdfName.ANNOT);
                         annot.Put(PdfName.SUBTYPE, PdfName.WIDGET);
@@ -419,8 +414,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                     _errorMessage = ERROR_MSG_LIMIT_EXCEEDED;
                                     stamper.Close();
                                     pdfdocument = stream.ToArray();
-                                    _pdfdocument = pdfdocument;
-                                    _pdfDocument.UpdateBytes(_pdfdocument);
+                                    _pdfDocument.UpdateBytes(pdfdocument);
                                     return false;
                                 }
                                 parentDic.Put(PdfName.MAXLEN, new iTextSharp.text.pdf.PdfNumber(_characterLimit));
@@ -433,8 +427,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                     _errorMessage = ERROR_MSG_LIMIT_EXCEEDED;
                                     stamper.Close();
                                     pdfdocument = stream.ToArray();
-                                    _pdfdocument = pdfdocument;
-                                    _pdfDocument.UpdateBytes(_pdfdocument);
+                                    _pdfDocument.UpdateBytes(pdfdocument);
                                     return false;
                                 }
                                 // The comb bit joins the bits gathered above.
@@ -463,8 +456,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                         _errorMessage = ERROR_MSG_LIMIT_EXCEEDED;
                                         stamper.Close();
                                         pdfdocument = stream.ToArray();
-                                        _pdfdocument = pdfdocument;
-                                        _pdfDocument.UpdateBytes(_pdfdocument);
+                                        _pdfDocument.UpdateBytes(pdfdocument);
                                         return false;
                                     }
                                     parentDic.Put(PdfName.MAXLEN, maxLength);
@@ -474,7 +466,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                             // Visibility is worked out fresh from Metadata; the widget's earlier
                             // flags are not kept.
                             annot.Flags = SetFieldVisibility(0);
-                            new iTextSharp.text.pdf.PdfNumber(option);
                             parentDic.Put(PdfName.FF, new iTextSharp.text.pdf.PdfNumber(option));
                             // A field with no stored default has an empty one.
                             dv = (PdfString)parentDic.Get(PdfName.DV) ?? new PdfString();
@@ -527,8 +518,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                             _errorMessage = ERROR_MSG_ADOBE_CLONE_FIELD_NOT_SUPPORTED;
                             stamper.Close();
                             pdfdocument = stream.ToArray();
-                            _pdfdocument = pdfdocument;
-                            _pdfDocument.UpdateBytes(_pdfdocument);
+                            _pdfDocument.UpdateBytes(pdfdocument);
                             return false;
                         }
 
@@ -575,7 +565,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
                     stamper.Close();
                     pdfdocument = stream.ToArray();
-                    _pdfdocument = pdfdocument;
                     _pdfDocument.UpdateBytes(pdfdocument);
                 }
 
@@ -738,9 +727,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
                 // Read-only and permission checks come after the existence checks, so an unknown
                 // name reports that the field does not exist.
-                bool ReadOnly = IsReadOnly(_pdfDocument);
-
-                if (ReadOnly)
+                if (IsReadOnly(_pdfDocument))
                 {
                     _errorMessage = ERROR_MSG_FIELD_READ_ONLY_SET_STATE;
                     return false;
@@ -766,11 +753,9 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                 AcroFields fields1 = stamper.AcroFields;
                                 ReadFieldSettings(fields1);
 
-                                string checkCharLimit = null;
                                 if (!string.IsNullOrEmpty(fieldValue))
                                 {
-                                    checkCharLimit = fieldValue;
-                                    checkCharLimit = checkCharLimit.Replace(Environment.NewLine, " ");
+                                    string checkCharLimit = fieldValue.Replace(Environment.NewLine, " ");
                                     // The check counts a line break as one character, and a limit
                                     // of 0 means no limit.
                                     if (_characterLimit < checkCharLimit.Length && _characterLimit > 0)
@@ -778,7 +763,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                         _errorMessage = ERROR_MSG_LIMIT_EXCEEDED;
                                         stamper.Close();
                                         pdfdocument = stream.ToArray();
-                                        _pdfdocument = pdfdocument;
                                         _pdfDocument.UpdateBytes(pdfdocument);
                                         return false;
                                     }
@@ -789,7 +773,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                                 fields1.SetField(Metadata.FieldName, fieldValue);
                                 stamper.Close();
                                 pdfdocument = stream.ToArray();
-                                _pdfdocument = pdfdocument;
                                 _pdfDocument.UpdateBytes(pdfdocument);
 
                             }
@@ -921,8 +904,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                     break;
             }
 
-            PdfAppearance appearance = text.GetAppearance();
-            return appearance;
+            return text.GetAppearance();
         }
 
         /// <summary>
@@ -1160,7 +1142,6 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                     // The PDF name prints with a leading slash, for example "/D", which is dropped
                     // before the match.
                     string nameStyle = objName == null ? string.Empty : objName.ToString().Substring(1);
-                    int nameLength = objName == null ? 0 : objName.Length;
                     switch (nameStyle)
                     {
                         //Border Style
@@ -1293,8 +1274,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                 cPoints[3] = System.Convert.ToSingle(cArray[3].ToString(), CultureInfo.InvariantCulture);
                 return new CmykColor(cPoints[0], cPoints[1], cPoints[2], cPoints[3]);
             }
-            BaseColor color = new BaseColor(cPoints[0], cPoints[1], cPoints[2]);
-            return color;
+            return new BaseColor(cPoints[0], cPoints[1], cPoints[2]);
 
         }
     }
