@@ -237,7 +237,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 					TextField kidField;
 					if (fField == null)
 					{
-						// Display texts become the initial options here. Line 214 then replaces
+						// Display texts become the initial options here. The next line then replaces
 						// /Opt with the array that also carries export values.
 						PdfFormField ffield = PdfFormField.CreateCombo(stamper.Writer, _editable, comboItemValues, 0);
 						ffield.Put(PdfName.OPT, opts);
