@@ -304,7 +304,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
 
                         SetBorderStyles(ref annot);
                         visibilityFlags = SetFieldVisibility(visibilityFlags);
-                        SetFontSize(ref annot, stamper, rect);       
+                        SetDefaultAppearance(ref annot, stamper, rect);       
                         // MaxLen is written only for a positive character limit. Comb fields write
                         // their own MaxLen further down.
                         if (_characterLimit > 0)
@@ -496,7 +496,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                             else toolTipValue = Metadata.Tooltip;
                             parentDic.Put(PdfName.TU, new PdfString(toolTipValue));
 
-                            SetFontSize(ref annot, stamper, rect);
+                            SetDefaultAppearance(ref annot, stamper, rect);
 
                             if (Style.FillColor != System.Drawing.Color.Empty)
                                 annot.MKBackgroundColor = new iTextSharp.text.BaseColor(Style.FillColor);
@@ -558,8 +558,8 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
                         // The new widget joins the same Kids array and takes its Parent from the
                         // first existing kid, so every widget points to one field.
                         kids.Add(annot.IndirectReference);
-                        PdfDictionary dicItem = kids.GetAsDict(0);
-                        annot.Put(PdfName.PARENT, dicItem.Get(PdfName.PARENT));
+                        PdfDictionary firstKid = kids.GetAsDict(0);
+                        annot.Put(PdfName.PARENT, firstKid.Get(PdfName.PARENT));
                         stamper.AddAnnotation(annot, Metadata.PageNumber);
                     }
 
@@ -965,7 +965,7 @@ namespace Evrinex.MultiPlatformSDK.Embed.FormFields
         /// Builds the DA string from the font, the size (capped at 300) and the colour, with black
         /// when no colour is set.
         /// </summary>
-        private void SetFontSize(ref PdfAnnotation annot, PdfStamper stamper, Rectangle rect)
+        private void SetDefaultAppearance(ref PdfAnnotation annot, PdfStamper stamper, Rectangle rect)
         {
             PdfContentByte cb = stamper.GetUnderContent(Metadata.PageNumber);
             PdfAppearance appearance = cb.CreateAppearance(rect.Width, rect.Height);
